@@ -73,10 +73,20 @@ static struct card *registered_card(uint32_t idx, int32_t *status)
     return &cards[idx];
 }
 
-/* Request modes 0xfe, 0xfd and 0xfc select memories 0, 1 and 2; anything else gives -1. */
-static int memory_index(int32_t requestMode)
+/* The byte at addr in the memory that requestMode (0xfe, 0xfd or 0xfc) selects on a registered
+ * card, else NULL and *status set, to badAccess for another mode or an address past the memory. */
+static uint8_t *memory_byte(uint32_t idx, int32_t requestMode, uint32_t addr, int32_t *status,
+                            int32_t badAccess)
 {
-    return (requestMode >= 0xfc && requestMode <= 0xfe) ? 0xfe - requestMode : -1;
+    struct card *c = registered_card(idx, status);
+    if (c == NULL)
+        return NULL;
+    if (requestMode < 0xfc || requestMode > 0xfe || addr >= MEMORY_SIZE)
+    {
+        *status = badAccess;
+        return NULL;
+    }
+    return &c->memory[0xfe - requestMode][addr];
 }
 
 /* Appends the parts to the card's queue, all or nothing, then calls its callback if any. */
@@ -153,24 +163,20 @@ EXPORT FN(GetDeviceInfo)(uint32_t idx, uint32_t *DeviceInfo)
 EXPORT FN(Write_Byte)(uint32_t idx, int32_t requestMode, uint32_t addr, uint8_t *data)
 {
     int32_t status;
-    struct card *c = registered_card(idx, &status);
-    if (c == NULL)
+    uint8_t *stored = memory_byte(idx, requestMode, addr, &status, WRITE_ERR);
+    if (stored == NULL)
         return status;
-    if (memory_index(requestMode) < 0 || addr >= MEMORY_SIZE)
-        return WRITE_ERR;
-    c->memory[memory_index(requestMode)][addr] = *data;
+    *stored = *data;
     return STATUS_OK;
 }
 
 EXPORT FN(Read_Byte)(uint32_t idx, int32_t requestMode, uint32_t addr, uint8_t *data)
 {
     int32_t status;
-    struct card *c = registered_card(idx, &status);
-    if (c == NULL)
+    uint8_t *stored = memory_byte(idx, requestMode, addr, &status, READ_ERR);
+    if (stored == NULL)
         return status;
-    if (memory_index(requestMode) < 0 || addr >= MEMORY_SIZE)
-        return READ_ERR;
-    *data = c->memory[memory_index(requestMode)][addr];
+    *data = *stored;
     return STATUS_OK;
 }
 
